@@ -1,0 +1,9 @@
+public enum AxisDirection
+{
+  up = 0,
+  down,
+  forward,
+  back,
+  right,
+  left,
+}

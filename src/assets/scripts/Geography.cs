@@ -1,0 +1,11 @@
+public enum Geography
+{
+  Field = 0,
+  Mountain,
+  Mesa,
+  Ravine,
+  Hills,
+  Spikes,
+  Crater,
+  Count,
+}

@@ -1,0 +1,9 @@
+public enum ObjectState
+{
+  Invalid = 0,
+
+  Initialized,
+  Generated,
+  Built,
+  Live,
+}
