@@ -13,5 +13,5 @@ public class Project
     public static float DaysInMonth = 12.0f;
 
     // Data directory
-    public static string DataDirectory = "assets\\resources\\data\\";
+    public static string DataDirectory = "assets/Resources/data/";
 }

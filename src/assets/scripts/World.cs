@@ -89,6 +89,26 @@ public partial class World : MonoBehaviour
     return true;
   }
 
+  // False outside the world; else the chunk grid index (y is the node) and the block index inside it.
+  public bool CoordValidate(Vector3Int coord, out Vector3Int grid, out Vector3Int block)
+  {
+    grid = Vector3Int.zero;
+    block = Vector3Int.zero;
+
+    if (coord.x < 0 || coord.x >= chunkgrid * Project.ChunkSize)
+      return false;
+
+    if (coord.y < 0 || coord.y >= top_of_world)
+      return false;
+
+    if (coord.z < 0 || coord.z >= chunkgrid * Project.ChunkSize)
+      return false;
+
+    grid = new Vector3Int(coord.x / Project.ChunkSize, coord.y / Project.ChunkSize, coord.z / Project.ChunkSize);
+    block = new Vector3Int(coord.x % Project.ChunkSize, coord.y % Project.ChunkSize, coord.z % Project.ChunkSize);
+    return true;
+  }
+
   public bool NodeDataAvailable(Vector3Int grid)
   {
     int hashkey = GetHashkey(grid);

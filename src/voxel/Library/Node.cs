@@ -276,7 +276,7 @@
 					{
 						Sculpt.SurfaceInfo info = Sculpt.SurfaceInfo.Void;
 
-						if (biome.geography == Geography.Plane)
+						if (biome.geography == Geography.Field)
 						{
 							info = Sculpt.SurfaceField(pos, (int)(pos.y + origin_world.y), _parent, local_strata);
 						}

@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityPlayer;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs the game as the player stand-in does: the scene of src/, frames, typed input.
+public sealed class Game : IDisposable
+{
+  public static readonly string ProjectPath = FindProject();
+  public readonly string SaveDirectory;
+  readonly StringWriter _out = new StringWriter();
+  readonly TextWriter _stdout = System.Console.Out;
+
+  static string FindProject()
+  {
+    string dir = AppContext.BaseDirectory;
+    while (!File.Exists(Path.Combine(dir, "src", "Assembly-CSharp.csproj")))
+      dir = Path.GetDirectoryName(dir);
+    return Path.Combine(dir, "src");
+  }
+
+  // Loads the scene, with its saves in a new folder unless one is given; no frame is run yet.
+  public Game(bool editor = false, string save_directory = null)
+  {
+    SaveDirectory = save_directory ?? Directory.CreateTempSubdirectory("game-tests").FullName;
+    Application.persistentDataPath = SaveDirectory;
+    System.Console.SetOut(_out);
+    Host.Load(ProjectPath, editor);
+  }
+
+  // What the game printed (Debug.Log, audio) since the last call.
+  public string Printed()
+  {
+    string text = _out.ToString();
+    _out.GetStringBuilder().Clear();
+    return text;
+  }
+
+  public void Frames(int count) { Host.Frames(count); }
+
+  public void Command(string line) { Host.Command(line, _out); }
+
+  // Every chunk within the build radius of the player is there, built, and all its nodes live.
+  public static bool AroundPlayerLive()
+  {
+    World world = World.Singleton;
+    Vector3Int center = Player.Singleton.character_coord / Project.ChunkSize;
+    for (int x = center.x - Visibility.BuildRadius; x <= center.x + Visibility.BuildRadius; x++)
+      for (int z = center.z - Visibility.BuildRadius; z <= center.z + Visibility.BuildRadius; z++)
+      {
+        if (!world.GridValid(new Vector3Int(x, 0, z))) continue;
+        Chunk chunk = world.GetChunk(x, z);
+        if (chunk == null || chunk.state != Chunk.State.Built) return false;
+        for (int i = 0; i < Project.ChunkHeight; i++)
+          if (chunk.GetNode(i).state != Node.State.Live) return false;
+      }
+    return true;
+  }
+
+  // Frames until the streaming thread has handed over all its jobs and done holds (a minute at most).
+  public void Drain(Func<bool> done = null)
+  {
+    done = done ?? AroundPlayerLive;
+    DateTime end = DateTime.Now.AddSeconds(60);
+    do
+    {
+      Host.Frame();
+      if (World.Singleton.ReadyForJobs()) System.Threading.Thread.Sleep(5);
+    }
+    while (!(World.Singleton.ReadyForJobs() && done()) && DateTime.Now < end);
+    Host.Frames(2);
+  }
+
+  public void Dispose()
+  {
+    Host.Quit();
+    System.Console.SetOut(_stdout);
+  }
+}
