@@ -62,7 +62,7 @@ public static class Sculpt
   public static ushort AnastomoticCaves(Vector3Int pos, int elevation, Chunk chunk, Strata strata)
   {
     Vector3 p = WorldPosition(pos, elevation, chunk);
-    if (Mathf.Abs(Noise(p, 0.05f, 23f) - 0.5f) < 0.04f && Mathf.Abs(Noise(p, 0.05f, 57f) - 0.5f) < 0.06f)
+    if (Mathf.Abs(Noise(p, 0.05f, 23f) - 0.5f) < 0.03f && Mathf.Abs(Noise(p, 0.05f, 57f) - 0.5f) < 0.05f)
       return 0;
     return strata.block_id;
   }
@@ -72,7 +72,7 @@ public static class Sculpt
   {
     Column column = chunk.column[pos.x, pos.z];
     float n = Noise(WorldPosition(pos, elevation, chunk), 0.07f, 31f);
-    if (Mathf.Abs(n - 0.5f) < 0.01f + 0.03f * column.noise_low)
+    if (Mathf.Abs(n - 0.5f) < 0.004f + 0.012f * column.noise_low)
       return 0;
     return strata.block_id;
   }
@@ -90,7 +90,7 @@ public static class Sculpt
   public static ushort NetworkCaves(Vector3Int pos, int elevation, Chunk chunk, Strata strata)
   {
     float n = Noise(WorldPosition(pos, elevation, chunk), 0.04f, 71f);
-    if (Mathf.Abs(n - 0.5f) < 0.012f)
+    if (Mathf.Abs(n - 0.5f) < 0.006f)
       return 0;
     return strata.block_id;
   }
