@@ -568,6 +568,7 @@ public partial class World : MonoBehaviour
     chunk.transform.position = Vector3.zero;
     chunk.Retire();
 
+    _chunk_collection.Remove(hashkey);
     _chunk_pool.Enqueue(chunk);
   }
 
