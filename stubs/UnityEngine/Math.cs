@@ -117,7 +117,6 @@ namespace UnityEngine
     public static Color grey => new Color(0.5f, 0.5f, 0.5f);
     public static Color red => new Color(1, 0, 0);
     public static Color green => new Color(0, 1, 0);
-    public static Color blue => new Color(0, 0, 1);
     public static Color yellow => new Color(1, 0.92f, 0.016f);
     public static Color cyan => new Color(0, 1, 1);
     public static Color clear => new Color(0, 0, 0, 0);

@@ -90,7 +90,6 @@ namespace UnityEngine
     public Transform transform { get; private set; }
     public GameObject gameObject => this;
     public int layer { get; set; }
-    public bool activeSelf => _active;
     public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
     public void SetActive(bool value)
@@ -149,8 +148,6 @@ namespace UnityEngine
       SendMessage("Awake");
     }
 
-    public bool HasMessage(string methodName) => Message(GetType(), methodName) != null;
-
     public void SendMessage(string methodName, object value = null)
     {
       MethodInfo m = Message(GetType(), methodName);
@@ -196,7 +193,6 @@ namespace UnityEngine
     internal List<Transform> children = new List<Transform>();
 
     public Vector3 position { get; set; }
-    public int childCount => children.Count;
 
     public Transform parent
     {

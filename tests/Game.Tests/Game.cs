@@ -11,6 +11,7 @@ public sealed class Game : IDisposable
 {
   public static readonly string ProjectPath = FindProject();
   public readonly string SaveDirectory;
+  readonly bool _owns_saves;
   readonly StringWriter _out = new StringWriter();
   readonly TextWriter _stdout = System.Console.Out;
 
@@ -25,6 +26,7 @@ public sealed class Game : IDisposable
   // Loads the scene, with its saves in a new folder unless one is given; no frame is run yet.
   public Game(bool editor = false, string save_directory = null)
   {
+    _owns_saves = save_directory == null;
     SaveDirectory = save_directory ?? Directory.CreateTempSubdirectory("game-tests").FullName;
     Application.persistentDataPath = SaveDirectory;
     System.Console.SetOut(_out);
@@ -78,5 +80,7 @@ public sealed class Game : IDisposable
   {
     Host.Quit();
     System.Console.SetOut(_stdout);
+    if (_owns_saves)
+      Directory.Delete(SaveDirectory, true);
   }
 }

@@ -30,15 +30,14 @@ public class SaveTests
   }
 
   [Fact]
-  public void ARestartKeepsADugBlockTheTimeAndTheView()
+  public void ARestartKeepsADugBlockTheTimeAndTheViewUnlessTheChunkFileIsStale()
   {
-    string saves;
+    string saves = Directory.CreateTempSubdirectory("game-tests").FullName;
     Vector3Int dug;
     float time;
     Vector2 view;
-    using (Game game = LookingDown())
+    using (Game game = LookingDown(saves))
     {
-      saves = game.SaveDirectory;
       Vector3Int c = Player.Singleton.character_coord;
       ushort[,,] before = new ushort[11, 7, 11];
       for (int x = 0; x < 11; x++) for (int y = 0; y < 7; y++) for (int z = 0; z < 11; z++)
@@ -57,6 +56,19 @@ public class SaveTests
       Assert.True(World.Singleton.game_time >= time && World.Singleton.game_time < time + 0.1f);
       Assert.Equal(view, Player.Singleton.ViewAngle());
     }
+
+    // A chunk file of another version is not read: the chunk is generated anew.
+    string file = Directory.GetFiles(saves, "chunk*.dat", SearchOption.AllDirectories)
+      .Single(f => Path.GetFileName(f) == $"chunk{dug.x / Project.ChunkSize}-{dug.z / Project.ChunkSize}.dat");
+    byte[] bytes = File.ReadAllBytes(file);
+    bytes[0] = 99;
+    File.WriteAllBytes(file, bytes);
+    using (Game game = new Game(false, saves))
+    {
+      game.Frames(1);
+      Assert.NotEqual(0, World.Singleton.GetBlock(dug.x, dug.y, dug.z).id);
+    }
+    Directory.Delete(saves, true);
   }
 
   [Fact]
@@ -85,9 +97,10 @@ public class SaveTests
     string shipped = Application.dataPath;
     Application.dataPath = assets;
     game.Command("call LibraryModels CreateLibrary");
-    Application.dataPath = shipped;
     Assert.Equal(File.ReadAllBytes(Path.Combine(shipped, "Resources", "Models", "gear12.mdl")),
       File.ReadAllBytes(Path.Combine(assets, "Resources", "Models", "gear12.mdl")));
+    Application.dataPath = shipped;
+    Directory.Delete(assets, true);
     Assert.Contains("gear12", game.Printed());
 
     ushort gear = LibraryBlocks.IdFromString("Gear");

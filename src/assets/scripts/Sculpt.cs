@@ -37,11 +37,16 @@ public static class Sculpt
     return (Mathf.PerlinNoise(x, y) + Mathf.PerlinNoise(y, z) + Mathf.PerlinNoise(z, x)) / 3f;
   }
 
-  private static ushort Fluid(string name, int elevation, Strata strata)
+  // Pockets where the noise is high, their lower half filled with the fluid, the rest the strata's rock.
+  private static ushort FluidPockets(Vector3Int pos, int elevation, Chunk chunk, Strata strata,
+    float scale, float offset, float threshold, string fluid)
   {
-    // The lower half of a cave holds the fluid, the upper half is open.
+    if (Noise(WorldPosition(pos, elevation, chunk), scale, offset) <= threshold)
+      return strata.block_id;
+
     if (elevation < strata.elevation_base + strata.height / 2)
-      return LibraryBlocks.IdFromString(name);
+      return LibraryBlocks.IdFromString(fluid);
+
     return 0;
   }
 
@@ -52,10 +57,7 @@ public static class Sculpt
   // Mineral deposits on bedrock: pockets of lava low down, open above.
   public static ushort UnderworldCaves(Vector3Int pos, int elevation, Chunk chunk, Strata strata)
   {
-    float n = Noise(WorldPosition(pos, elevation, chunk), 0.09f, 11f);
-    if (n > 0.6f)
-      return Fluid("Lava", elevation, strata);
-    return strata.block_id;
+    return FluidPockets(pos, elevation, chunk, strata, 0.09f, 11f, 0.6f, "Lava");
   }
 
   // Organic caves: braided tunnels where two noise surfaces cross.
@@ -80,10 +82,7 @@ public static class Sculpt
   // Hollow sponge caves, filled with water.
   public static ushort SpongeworkCaves(Vector3Int pos, int elevation, Chunk chunk, Strata strata)
   {
-    float n = Noise(WorldPosition(pos, elevation, chunk), 0.12f, 43f);
-    if (n > 0.58f)
-      return Fluid("Water", elevation, strata);
-    return strata.block_id;
+    return FluidPockets(pos, elevation, chunk, strata, 0.12f, 43f, 0.58f, "Water");
   }
 
   // Veins: thin cracks through the rock.
