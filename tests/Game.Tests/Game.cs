@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityPlayer;
 using Xunit;
@@ -44,6 +46,42 @@ public sealed class Game : IDisposable
   public void Frames(int count) { Host.Frames(count); }
 
   public void Command(string line) { Host.Command(line, _out); }
+
+  // Starts, lands, grabs the mouse and turns the view by (x, y) degrees.
+  public static Game Started(float turn_x, float look_down, string save_directory = null)
+  {
+    Game game = new Game(false, save_directory);
+    game.Frames(60);
+    game.Command("press Mouse0");
+    game.Frames(1);
+    game.Command("axis Mouse X " + turn_x / 20f);
+    game.Command("axis Mouse Y " + -look_down / 20f);
+    game.Frames(20);
+    game.Command("axis Mouse X 0");
+    game.Command("axis Mouse Y 0");
+    game.Frames(2);
+    return game;
+  }
+
+  // The blocks around the player.
+  public static Dictionary<Vector3Int, ushort> Around()
+  {
+    Vector3Int c = Player.Singleton.character_coord;
+    Dictionary<Vector3Int, ushort> blocks = new Dictionary<Vector3Int, ushort>();
+    for (int x = -5; x <= 5; x++)
+      for (int y = -3; y <= 3; y++)
+        for (int z = -5; z <= 5; z++)
+          blocks[c + new Vector3Int(x, y, z)] = World.Singleton.GetBlock(c.x + x, c.y + y, c.z + z).id;
+    return blocks;
+  }
+
+  // The one block that changed since before.
+  public static KeyValuePair<Vector3Int, ushort> OneChange(Dictionary<Vector3Int, ushort> before)
+  {
+    var changed = Around().Where(b => before[b.Key] != b.Value).ToList();
+    Assert.Single(changed);
+    return changed[0];
+  }
 
   // Every chunk within the build radius of the player is there, built, and all its nodes live.
   public static bool AroundPlayerLive()

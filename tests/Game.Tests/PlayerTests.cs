@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -6,40 +5,6 @@ using Xunit;
 // The player's jobs through the scene and typed input: landing, walking, digging, building, selecting.
 public class PlayerTests
 {
-  // Starts, lands, grabs the mouse and turns the view by (x, y) degrees.
-  static Game Started(float turn_x, float look_down)
-  {
-    Game game = new Game();
-    game.Frames(60);
-    game.Command("press Mouse0");
-    game.Frames(1);
-    game.Command("axis Mouse X " + turn_x / 20f);
-    game.Command("axis Mouse Y " + -look_down / 20f);
-    game.Frames(20);
-    game.Command("axis Mouse X 0");
-    game.Command("axis Mouse Y 0");
-    game.Frames(2);
-    return game;
-  }
-
-  static Dictionary<Vector3Int, ushort> Around()
-  {
-    Vector3Int c = Player.Singleton.character_coord;
-    Dictionary<Vector3Int, ushort> blocks = new Dictionary<Vector3Int, ushort>();
-    for (int x = -5; x <= 5; x++)
-      for (int y = -3; y <= 3; y++)
-        for (int z = -5; z <= 5; z++)
-          blocks[c + new Vector3Int(x, y, z)] = World.Singleton.GetBlock(c.x + x, c.y + y, c.z + z).id;
-    return blocks;
-  }
-
-  static KeyValuePair<Vector3Int, ushort> OneChange(Dictionary<Vector3Int, ushort> before)
-  {
-    var changed = Around().Where(b => before[b.Key] != b.Value).ToList();
-    Assert.Single(changed);
-    return changed[0];
-  }
-
   [Fact]
   public void PlayerLandsStandsAndJumpsOnlyFromTheGround()
   {
@@ -66,7 +31,7 @@ public class PlayerTests
   [Fact]
   public void WalkingMovesThePlayerTheWayItFaces()
   {
-    using Game game = Started(90f, 0f);
+    using Game game = Game.Started(90f, 0f);
     Vector3 start = Player.Singleton.Position();
     game.Command("axis Vertical 1");
     game.Frames(100);
@@ -79,26 +44,26 @@ public class PlayerTests
   [Fact]
   public void DigThenBuildChangeTheWorldAndPlayTheirSounds()
   {
-    using Game game = Started(0f, 40f);
+    using Game game = Game.Started(0f, 40f);
     Assert.True(BuildProbe.Singleton.valid);
     ushort cursor = BuildProbe.Singleton.id_cursor;
-    var before = Around();
+    var before = Game.Around();
     game.Printed();
 
     game.Command("press Dig");
     game.Frames(2);
-    var dug = OneChange(before);
+    var dug = Game.OneChange(before);
     Assert.Equal(cursor, before[dug.Key]);
     Assert.Equal(0, dug.Value);
     Assert.Contains("audio: " + LibraryBlocks.Lookup(cursor).sound_break.name, game.Printed());
 
-    before = Around();
+    before = Game.Around();
     game.Command("axis Mouse ScrollWheel 1");
     game.Frames(1);
     game.Command("axis Mouse ScrollWheel 0");
     game.Command("press Interact");
     game.Frames(2);
-    var built = OneChange(before);
+    var built = Game.OneChange(before);
     Assert.Equal(LibraryBlocks.IdFromString("Grass"), built.Value);
     Assert.Contains("audio: place", game.Printed());
   }
@@ -106,20 +71,20 @@ public class PlayerTests
   [Fact]
   public void SelectPicksTheCursorBlockToBuild()
   {
-    using Game game = Started(0f, 40f);
+    using Game game = Game.Started(0f, 40f);
     ushort cursor = BuildProbe.Singleton.id_cursor;
-    var before = Around();
+    var before = Game.Around();
     game.Command("press Select");
     game.Frames(1);
     game.Command("press Interact");
     game.Frames(2);
-    Assert.Equal(cursor, OneChange(before).Value);
+    Assert.Equal(cursor, Game.OneChange(before).Value);
   }
 
   [Fact]
   public void DiggingABlockUnderFoliageClearsTheFoliage()
   {
-    using Game game = Started(0f, 0f);
+    using Game game = Game.Started(0f, 0f);
     game.Drain();
     Vector3Int c = Player.Singleton.character_coord;
     ushort stone = LibraryBlocks.IdFromString("Stone");

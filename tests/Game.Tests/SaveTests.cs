@@ -6,29 +6,6 @@ using Xunit;
 // Saves, edit mode, and model blocks from the model import.
 public class SaveTests
 {
-  static Game LookingDown(string save_directory = null)
-  {
-    Game game = new Game(false, save_directory);
-    game.Frames(60);
-    game.Command("press Mouse0");
-    game.Frames(1);
-    game.Command("axis Mouse Y -2");
-    game.Frames(20);
-    game.Command("axis Mouse Y 0");
-    game.Frames(2);
-    return game;
-  }
-
-  static Vector3Int FindChange(System.Func<Vector3Int, bool> changed)
-  {
-    Vector3Int c = Player.Singleton.character_coord;
-    for (int x = -5; x <= 5; x++)
-      for (int y = -3; y <= 3; y++)
-        for (int z = -5; z <= 5; z++)
-          if (changed(c + new Vector3Int(x, y, z))) return c + new Vector3Int(x, y, z);
-    throw new Xunit.Sdk.XunitException("no block changed");
-  }
-
   [Fact]
   public void ARestartKeepsADugBlockTheTimeAndTheViewUnlessTheChunkFileIsStale()
   {
@@ -36,15 +13,12 @@ public class SaveTests
     Vector3Int dug;
     float time;
     Vector2 view;
-    using (Game game = LookingDown(saves))
+    using (Game game = Game.Started(0f, 40f, saves))
     {
-      Vector3Int c = Player.Singleton.character_coord;
-      ushort[,,] before = new ushort[11, 7, 11];
-      for (int x = 0; x < 11; x++) for (int y = 0; y < 7; y++) for (int z = 0; z < 11; z++)
-        before[x, y, z] = World.Singleton.GetBlock(c.x + x - 5, c.y + y - 3, c.z + z - 5).id;
+      var before = Game.Around();
       game.Command("press Dig");
       game.Frames(2);
-      dug = FindChange(p => World.Singleton.GetBlock(p.x, p.y, p.z).id != before[p.x - c.x + 5, p.y - c.y + 3, p.z - c.z + 5]);
+      dug = Game.OneChange(before).Key;
       time = World.Singleton.game_time;
       view = Player.Singleton.ViewAngle();
     }
@@ -88,7 +62,7 @@ public class SaveTests
   [Fact]
   public void ImportWritesTheModelAndPlacingItsBlockMakesAnEntity()
   {
-    using Game game = LookingDown();
+    using Game game = Game.Started(0f, 40f);
     string assets = Directory.CreateTempSubdirectory("game-assets").FullName;
     string import = Path.Combine(assets, "Resources", "ImportModels");
     Directory.CreateDirectory(import);
