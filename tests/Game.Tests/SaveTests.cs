@@ -46,6 +46,20 @@ public class SaveTests
   }
 
   [Fact]
+  public void ASaveThatEndedInAnEdgeChunkStartsWithThePlayerStandingThere()
+  {
+    using Game game = new Game();
+    string world = Path.Combine(game.SaveDirectory, "World" + World.Singleton.Seed.ToString("D8"));
+    Directory.CreateDirectory(world);
+    File.WriteAllText(Path.Combine(world, "world.ini"), "[World]\nPlayerPosition = (80.00, 173.00, 10.00)\n");
+    game.Frames(60);
+    Vector3Int feet = Player.Singleton.character_coord;
+    Assert.Equal(new Vector3Int(80, feet.y, 10), feet);
+    Assert.NotEqual(0, World.Singleton.GetBlock(feet.x, feet.y - 1, feet.z).id);
+    Assert.Equal("Standing", Player.Singleton.character_state);
+  }
+
+  [Fact]
   public void EditModeBuildsTheEditGridLiveAndSpawnsNoOne()
   {
     using Game game = new Game(editor: true);

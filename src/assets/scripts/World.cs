@@ -321,6 +321,8 @@ public partial class World : MonoBehaviour
     {
       for (int y = -radius; y <= radius; y++)
       {
+        if (!GridValid(new Vector3Int(center.x + x, 0, center.y + y)))
+          continue;
         int hashkey = GetHashkey(center.x + x, center.y + y);
         _chunk_collection[hashkey].PreloadData();
       }
@@ -330,6 +332,8 @@ public partial class World : MonoBehaviour
     {
       for (int y = -radius; y <= radius; y++)
       {
+        if (!GridValid(new Vector3Int(center.x + x, 0, center.y + y)))
+          continue;
         int hashkey = GetHashkey(center.x + x, center.y + y);
         _chunk_collection[hashkey].PreloadPolygons();
       }
