@@ -27,9 +27,19 @@ namespace UnityEngine
     public static bool GetKeyDown(KeyCode key) => _down.Contains(key.ToString());
     public static bool GetMouseButtonDown(int button) => _down.Contains("Mouse" + button);
 
-    // Host side: an axis keeps its value until changed; a button or key (KeyCode name) is held until released.
+    // Host side: an axis keeps its value until changed; a button or key (KeyCode name) is held until released,
+    // and once released it was not held in the last frame either, so holding it again is down.
     public static void SetAxis(string axisName, float value) { Axes[axisName] = value; }
-    public static void SetHeld(string name, bool held) { if (held) _held.Add(name); else _held.Remove(name); }
+    public static void SetHeld(string name, bool held)
+    {
+      if (held)
+        _held.Add(name);
+      else
+      {
+        _held.Remove(name);
+        _held_last.Remove(name);
+      }
+    }
 
     // Host side, at the start of a frame: Down is true on the first frame a name is held.
     public static void BeginFrame()

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 
 namespace UnityPlayer
@@ -164,6 +165,19 @@ namespace UnityPlayer
         Frame();
     }
 
+    // As the Unity player runs them: each frame takes its 0.02 s of wall-clock time (a longer one is not waited for).
+    static void RealTimeFrames(int count)
+    {
+      for (int i = 0; i < count; i++)
+      {
+        System.Diagnostics.Stopwatch frame = System.Diagnostics.Stopwatch.StartNew();
+        Frame();
+        TimeSpan left = TimeSpan.FromSeconds(Time.fixedDeltaTime) - frame.Elapsed;
+        if (left > TimeSpan.Zero)
+          Thread.Sleep(left);
+      }
+    }
+
     // Held for the next frame only, and the key event that OnGUI sees.
     public static void Press(string name)
     {
@@ -194,7 +208,7 @@ namespace UnityPlayer
       switch (words[0])
       {
         case "frames":
-          Frames(int.Parse(rest));
+          RealTimeFrames(int.Parse(rest));
           break;
         case "axis":
           Input.SetAxis(string.Join(" ", words.Skip(1).Take(words.Length - 2)),
