@@ -15,7 +15,7 @@ public sealed class Game : IDisposable
   public readonly string SaveDirectory;
   readonly bool _owns_saves;
   readonly StringWriter _out = new StringWriter();
-  readonly TextWriter _stdout = System.Console.Out;
+  readonly TextWriter _stdout = System.Console.Out, _stderr = System.Console.Error;
 
   static string FindProject()
   {
@@ -32,10 +32,11 @@ public sealed class Game : IDisposable
     SaveDirectory = save_directory ?? Directory.CreateTempSubdirectory("game-tests").FullName;
     Application.persistentDataPath = SaveDirectory;
     System.Console.SetOut(_out);
+    System.Console.SetError(_out);
     Host.Load(ProjectPath, editor);
   }
 
-  // What the game printed (Debug.Log, audio) since the last call.
+  // What the game printed (Debug.Log, audio, exceptions) since the last call.
   public string Printed()
   {
     string text = _out.ToString();
@@ -118,6 +119,7 @@ public sealed class Game : IDisposable
   {
     Host.Quit();
     System.Console.SetOut(_stdout);
+    System.Console.SetError(_stderr);
     if (_owns_saves)
       Directory.Delete(SaveDirectory, true);
   }

@@ -33,6 +33,15 @@ public class StreamingTests
           }
     Assert.True(vertices > 0);
     Assert.Equal(vertices, World.Singleton.grass.GetComponent<MeshFilter>().mesh.vertices.Length);
+
+    // Made live again with no new build, the foliage keeps its mesh; a new build replaces and destroys it.
+    MeshFilter foliage = World.Singleton.grass.GetComponent<MeshFilter>();
+    Mesh live = foliage.sharedMesh;
+    World.Singleton.grass.MakeLive();
+    Assert.Same(live, foliage.sharedMesh);
+    World.Singleton.grass.Build();
+    World.Singleton.grass.MakeLive();
+    Assert.True(live == null, "the replaced foliage mesh is not destroyed");
   }
 
   [Fact]
@@ -48,12 +57,24 @@ public class StreamingTests
     World.Singleton.SetBlock(new Vector3Int(x, y, z), 0);
     game.Frames(1);
     Assert.Equal(y - 1, Top(x, z));
+    Mesh far = World.Singleton.GetChunk(4, 4).GetNode(y / Project.ChunkSize).GetComponent<MeshFilter>().sharedMesh;
+    Assert.NotNull(far);
 
     Player.Singleton.Spawn(new Vector3(5f, 200f, 5f));
     game.Drain(() => World.Singleton.GetChunk(4, 4) == null);
     for (int cx = 0; cx < 5; cx++)
       for (int cz = 0; cz < 5; cz++)
         Assert.Equal(cx > 3 || cz > 3, World.Singleton.GetChunk(cx, cz) == null);
+    Assert.True(far == null, "the retired node's mesh is not destroyed");
+
+    // An edit in a retired chunk is ignored; one on the edge of a kept chunk rebuilds it and skips its retired neighbour.
+    World.Singleton.SetBlock(new Vector3Int(x, y - 1, z), 0);
+    int ex = 4 * Project.ChunkSize - 1, ez = 3 * Project.ChunkSize + 5, ey = Top(ex, ez);
+    game.Printed();
+    World.Singleton.SetBlock(new Vector3Int(ex, ey, ez), 0);
+    game.Frames(1);
+    Assert.Equal(ey - 1, Top(ex, ez));
+    Assert.DoesNotContain("Exception", game.Printed());
 
     Player.Singleton.Spawn(new Vector3(80f, 200f, 80f));
     game.Drain();

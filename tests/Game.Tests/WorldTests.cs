@@ -55,5 +55,18 @@ public class WorldTests
     world.SetBlock(dig, 0);
     game.Frames(1);
     Assert.Equal(vertices + 4, below.mesh.vertices.Length);
+
+    // A node emptied of its last block drops its mesh and collider; a rebuild destroys the mesh it replaces.
+    Node air = world.GetChunk(2, 2).GetNode(7);
+    Vector3Int high = new Vector3Int(70, 7 * Project.ChunkSize + 5, 70);
+    world.SetBlock(high, LibraryBlocks.IdFromString("Stone"));
+    game.Frames(1);
+    Mesh block = air.GetComponent<MeshFilter>().sharedMesh;
+    Assert.Equal(24, block.vertices.Length);
+    world.SetBlock(high, 0);
+    game.Frames(1);
+    Assert.True(block == null, "the replaced mesh is not destroyed");
+    Assert.Null(air.GetComponent<MeshFilter>().sharedMesh);
+    Assert.Null(air.GetComponent<MeshCollider>().sharedMesh);
   }
 }

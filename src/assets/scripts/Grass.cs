@@ -71,8 +71,10 @@ public class Grass : MonoBehaviour
       if (_genmesh == null)
         return;
 
+      Destroy(GetComponent<MeshFilter>().sharedMesh);
       GetComponent<MeshFilter>().mesh = _genmesh.CreateMesh();
       GetComponent<MeshRenderer>().material = LibraryAtlas.Singleton.AtlasMaterial;
+      _genmesh = null;
     }
   }
 }

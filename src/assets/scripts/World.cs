@@ -135,6 +135,9 @@ public partial class World : MonoBehaviour
     if (!GridValid(grid))
       return;
 
+    if (!NodeDataAvailable(grid))
+      return;
+
     int hashkey = GetHashkey(grid);
     Chunk chunk = _chunk_collection[hashkey];
 
@@ -162,6 +165,9 @@ public partial class World : MonoBehaviour
 
     // Modify the chunk data.
     int hashkey = GetHashkey(in_grid);
+    if (!_chunk_collection.ContainsKey(hashkey))
+      return;
+
     Chunk chunk = _chunk_collection[hashkey];
     chunk.SetBlock(in_grid.y, in_block, id);
 

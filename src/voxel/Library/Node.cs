@@ -593,6 +593,10 @@
 		{
 			if (_genmesh != null)
 			{
+				Destroy(this.GetComponent<MeshFilter>().sharedMesh);
+				this.GetComponent<MeshFilter>().mesh   = null;
+				this.GetComponent<MeshCollider>().sharedMesh = null;
+
 				if (_genmesh.Verticies() > 0)
 				{					
 					Mesh mesh = _genmesh.CreateMesh();
@@ -643,6 +647,7 @@
 
 		public void Retire()
 		{
+			Destroy(GetComponent<MeshFilter>().sharedMesh);
 			GetComponent<MeshFilter>().mesh   = null;
 			GetComponent<MeshCollider>().sharedMesh = null;
 
