@@ -34,6 +34,13 @@ public class BuildTests
     Assert.Single(loaded.collider.vertices);
     Assert.Equal(new Vector3(0, 1, 0), loaded.collider.normals[0]);
 
+    // Without a collider, the collision data is the model's own mesh data.
+    ModelInfo plain = new ModelInfo("plain");
+    plain.SetGeometry(mesh);
+    GenMesh collision = plain.GetCollisionhData();
+    Assert.NotNull(collision);
+    Assert.Same(plain.GetMeshData(), collision);
+
     byte[] bytes = File.ReadAllBytes(file);
     bytes[0] = 99;
     File.WriteAllBytes(file, bytes);

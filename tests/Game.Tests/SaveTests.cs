@@ -74,6 +74,26 @@ public class SaveTests
   }
 
   [Fact]
+  public void AModelBlockWhoseModelFileIsMissingIsPlacedWithNoEntity()
+  {
+    using Game game = new Game();
+    string shipped = Application.dataPath;
+    Application.dataPath = Directory.CreateTempSubdirectory("game-assets").FullName;
+    game.Frames(1);
+    Directory.Delete(Application.dataPath, true);
+    Application.dataPath = shipped;
+    Assert.Null(LibraryModels.Lookup("gear12"));
+
+    Vector3Int place = Player.Singleton.character_coord + new Vector3Int(0, 0, 2);
+    ushort gear = LibraryBlocks.IdFromString("Gear");
+    World.Singleton.SetBlock(place, gear);
+    game.Frames(1);
+    Assert.Equal(gear, World.Singleton.GetBlock(place.x, place.y, place.z).id);
+    Assert.Empty(Object.FindObjectsOfType<Entity>());
+    Assert.DoesNotContain("Exception", game.Printed());
+  }
+
+  [Fact]
   public void ImportWritesTheModelAndPlacingItsBlockMakesAnEntity()
   {
     using Game game = Game.Started(0f, 40f);

@@ -484,6 +484,11 @@
 
 				if (center.geometry == BlockType.Geometry.Model)
 				{
+					if (center.model == null)
+					{
+						continue;
+					}
+
 					Equeue entity = new Equeue();
 
 					entity.model = center.model.Name();

@@ -90,7 +90,7 @@ public class LibraryModels: MonoBehaviour
 		
 		// check
 		ModelInfo check = ModelInfo.Load(Application.dataPath + @"/Resources/Models/gear12.mdl");
-		Debug.Log(check.Name());
+		if(check!=null) { Debug.Log(check.Name()); }
 	}
 	
 	public static ModelInfo Lookup(string name)
@@ -100,7 +100,7 @@ public class LibraryModels: MonoBehaviour
 		}
 		// not found so add it
 		ModelInfo model = ModelInfo.Load (Application.dataPath + @"/Resources/Models/" + name + @".mdl");
-		Library.library_hashtable.Add(model.Name(), model);
+		Library.library_hashtable.Add(name, model);
 		return model;
 	}
 }

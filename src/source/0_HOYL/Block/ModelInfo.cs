@@ -102,7 +102,7 @@ public class ModelInfo
 			}
 			return _genmesh_collision;
 		}
-		return _genmesh; // no collider supplied, so return the genmesh
+		return GetMeshData(); // no collider supplied, so return the genmesh
 	}
 	
 	private void BuildModels()
