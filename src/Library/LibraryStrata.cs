@@ -162,7 +162,7 @@ public class LibraryStrata : MonoBehaviour
 			}
 
 			if (entry.SelectSingleNode("Scale") != null)
-				newstrata.scale = float.Parse(entry.SelectSingleNode("Scale").InnerText);
+				newstrata.scale = float.Parse(entry.SelectSingleNode("Scale").InnerText, System.Globalization.CultureInfo.InvariantCulture);
 
 			if (entry.SelectSingleNode("Geologic") != null)
 			{
@@ -190,7 +190,7 @@ public class LibraryStrata : MonoBehaviour
 
 			if (entry.SelectSingleNode("Visibility") != null)
 			{
-				newstrata.visibility = float.Parse(entry.SelectSingleNode("Visibility").InnerText);
+				newstrata.visibility = float.Parse(entry.SelectSingleNode("Visibility").InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 
 			lib.Add(newstrata);

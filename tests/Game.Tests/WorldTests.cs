@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,7 +10,10 @@ public class WorldTests
   public void LibrariesReadInheritanceFoliageColoursAndStackedStrata()
   {
     using Game game = new Game();
+    CultureInfo culture = CultureInfo.CurrentCulture;
+    CultureInfo.CurrentCulture = new CultureInfo("de-DE");
     game.Frames(1);
+    CultureInfo.CurrentCulture = culture;
 
     BlockType stone = LibraryBlocks.Lookup("Stone"), mossy = LibraryBlocks.Lookup("Mossy Stone");
     Assert.Same(stone.sound_break, mossy.sound_break);
@@ -18,15 +22,19 @@ public class WorldTests
     Assert.NotSame(stone.Atlas(BlockType.Face.Top), mossy.Atlas(BlockType.Face.Top));
     Assert.Equal("Water", LibraryBlocks.Lookup(LibraryBlocks.LibrarySize() - 1).name);
     Assert.Equal(0, LibraryBlocks.IdFromString("Nothing"));
+    Assert.Equal(0.8f, LibraryBlocks.Lookup("TallGrass").foliage_height);
 
     Biome meadow = LibraryBiomes.BiomeGet("Meadow"), badlands = LibraryBiomes.BiomeGet("Badlands");
     Assert.Equal(new[] { LibraryBlocks.IdFromString("TallGrass"), LibraryBlocks.IdFromString("Flowers") }, meadow.foliage);
     Assert.False(meadow.foliage_color_override);
     Assert.True(badlands.foliage_color_override);
     Assert.Equal(new Color(0xb0 / 255f, 0x9a / 255f, 0x50 / 255f), badlands.foliage_color);
+    Assert.Equal(0.3f, meadow.temperature_min);
+    Assert.Equal(0.05f, meadow.tree_density);
 
     Strata[] strata = Enumerable.Range(0, LibraryStrata.LibrarySize()).Select(LibraryStrata.Lookup).ToArray();
     Assert.Equal(0, strata[0].elevation_base);
+    Assert.Equal(0.5f, strata[0].scale);
     for (int i = 1; i < strata.Length; i++)
       Assert.Equal(strata[i - 1].elevation_top, strata[i].elevation_base);
     Assert.Equal(World.Singleton.top_of_world, strata.Last().elevation_top);

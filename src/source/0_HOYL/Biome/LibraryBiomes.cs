@@ -94,16 +94,16 @@ public class LibraryBiomes: MonoBehaviour
 			if(n.Attributes["name"]==null) { continue; }
 			Biome entry = new Biome(n.Attributes["name"].Value);
 			if(n.Attributes["TemperatureMin"]!=null) {
-				entry.temperature_min = float.Parse(n.Attributes["TemperatureMin"].Value);
+				entry.temperature_min = float.Parse(n.Attributes["TemperatureMin"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if(n.Attributes["TemperatureMax"]!=null) {
-				entry.temperature_max = float.Parse(n.Attributes["TemperatureMax"].Value);
+				entry.temperature_max = float.Parse(n.Attributes["TemperatureMax"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if(n.Attributes["MoistureMin"]!=null) {
-				entry.moisture_min = float.Parse(n.Attributes["MoistureMin"].Value);
+				entry.moisture_min = float.Parse(n.Attributes["MoistureMin"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			if(n.Attributes["MoistureMax"]!=null) {
-				entry.moisture_max = float.Parse(n.Attributes["MoistureMax"].Value);
+				entry.moisture_max = float.Parse(n.Attributes["MoistureMax"].Value, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			
 			if(n.SelectSingleNode("Geography")!=null) {
@@ -113,7 +113,7 @@ public class LibraryBiomes: MonoBehaviour
 			if(n.SelectSingleNode("Foliage")!=null) {
 				char[] splitChars = new char[] { ' ', ',', '.', ':', '\t' };
 				string csv = n.SelectSingleNode("Foliage").InnerText;
-				string[] list = csv.Split(splitChars);
+				string[] list = csv.Split(splitChars, System.StringSplitOptions.RemoveEmptyEntries);
 				List<ushort> blocks = new List<ushort>();
 				for(int i=0; i<list.Length; ++i) {
 					blocks.Add(LibraryBlocks.IdFromString(list[i]));
@@ -124,7 +124,7 @@ public class LibraryBiomes: MonoBehaviour
 			if(n.SelectSingleNode("Trees")!=null) {
 				char[] splitChars = new char[] { ' ', ',', '.', ':', '\t' };
 				string csv = n.SelectSingleNode("Trees").InnerText;
-				string[] list = csv.Split(splitChars);
+				string[] list = csv.Split(splitChars, System.StringSplitOptions.RemoveEmptyEntries);
 				List<ushort> blocks = new List<ushort>();
 				for(int i=0; i<list.Length; ++i) {
 					blocks.Add(LibraryBlocks.IdFromString(list[i]));
@@ -133,11 +133,11 @@ public class LibraryBiomes: MonoBehaviour
 			}
 			
 			if(n.SelectSingleNode("FoliageDensity")!=null) {
-				entry.foliage_density = float.Parse(n.SelectSingleNode("FoliageDensity").InnerText);
+				entry.foliage_density = float.Parse(n.SelectSingleNode("FoliageDensity").InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 
 			if(n.SelectSingleNode("TreeDensity")!=null) {
-				entry.tree_density = float.Parse(n.SelectSingleNode("TreeDensity").InnerText);
+				entry.tree_density = float.Parse(n.SelectSingleNode("TreeDensity").InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 
 			if(n.SelectSingleNode("FoliageColorOverride")!=null) {

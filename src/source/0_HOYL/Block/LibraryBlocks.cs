@@ -100,7 +100,7 @@ public class LibraryBlocks: MonoBehaviour
 			}
 
 			if(n.SelectSingleNode("FoliageHeight")!=null) {
-				entry.foliage_height = float.Parse(n.SelectSingleNode("FoliageHeight").InnerText);
+				entry.foliage_height = float.Parse(n.SelectSingleNode("FoliageHeight").InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			
 			if(n.SelectSingleNode("SoundBreak")!=null) {
