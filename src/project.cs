@@ -3,7 +3,7 @@ using UnityEngine;
 public class Project
 {
     public static int ModelFileVersion = 1;
-    public static int ChunkFileVersion = 3;
+    public static int ChunkFileVersion = 4;
 
     public static int ChunkSize = 32;
     public static int ChunkEdge => ChunkSize - 1;

@@ -13,8 +13,10 @@ public class SaveTests
     Vector3Int dug;
     float time;
     Vector2 view;
+    float lowest;
     using (Game game = Game.Started(0f, 40f, saves))
     {
+      lowest = World.Singleton.GetChunk(2, 2).GetColumn(5, 5).noise_lowest;
       var before = Game.Around();
       game.Command("press Dig");
       game.Frames(2);
@@ -29,6 +31,7 @@ public class SaveTests
       Assert.Equal(0, World.Singleton.GetBlock(dug.x, dug.y, dug.z).id);
       Assert.True(World.Singleton.game_time >= time && World.Singleton.game_time < time + 0.1f);
       Assert.Equal(view, Player.Singleton.ViewAngle());
+      Assert.Equal(lowest, World.Singleton.GetChunk(2, 2).GetColumn(5, 5).noise_lowest);
     }
 
     // A chunk file of another version is not read: the chunk is generated anew.

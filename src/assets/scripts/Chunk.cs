@@ -95,7 +95,8 @@ public class Chunk : MonoBehaviour
       _node[i].Init(this, new Vector3Int(_origin_grid.x, i, _origin_grid.y));
     }
     
-    if (Load(v)) { return; }
+    try { if (Load(v)) { return; } }
+    catch (System.IO.IOException) { }   // a truncated cache: generate anew
     
     moisture = moist;
     temperature = temp;
@@ -187,8 +188,8 @@ public class Chunk : MonoBehaviour
   
   string Filename()
   {
-    name = string.Format("chunk{0}-{1}.dat", _origin_grid.x, _origin_grid.y);
-    return World.Singleton.save_location + name;
+    string filename = string.Format("chunk{0}-{1}.dat", _origin_grid.x, _origin_grid.y);
+    return World.Singleton.save_location + filename;
   }
   
   bool Load()
@@ -196,7 +197,7 @@ public class Chunk : MonoBehaviour
     if(!System.IO.File.Exists(Filename())) { return false; }
     if(World.Singleton.DisableCache) { return false; }
     
-    var source = System.IO.File.Open(Filename(), System.IO.FileMode.Open, System.IO.FileAccess.Read);
+    using var source = System.IO.File.Open(Filename(), System.IO.FileMode.Open, System.IO.FileAccess.Read);
     System.IO.BinaryReader reader = new System.IO.BinaryReader(source);
     
     int format = reader.ReadInt32();
@@ -227,6 +228,7 @@ public class Chunk : MonoBehaviour
         column[i,j].noise_high = reader.ReadSingle();
         column[i,j].noise_med = reader.ReadSingle();
         column[i,j].noise_low = reader.ReadSingle();
+        column[i,j].noise_lowest = reader.ReadSingle();
         column[i,j].noise_random = reader.ReadSingle();
         column[i,j].biome_strength = reader.ReadSingle();
       }
@@ -288,6 +290,7 @@ public class Chunk : MonoBehaviour
         writer.Write(column[i,j].noise_high);
         writer.Write(column[i,j].noise_med);
         writer.Write(column[i,j].noise_low);
+        writer.Write(column[i,j].noise_lowest);
         writer.Write(column[i,j].noise_random);
         writer.Write(column[i,j].biome_strength);
       }
