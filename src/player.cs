@@ -159,7 +159,7 @@ public class Player : MonoBehaviour
 
         float scrollwheel = Input.GetAxis("Mouse ScrollWheel");
 
-        int selector = (int)Mathf.Floor(scrollwheel);
+        int selector = (int)(scrollwheel > 0 ? Mathf.Ceil(scrollwheel) : Mathf.Floor(scrollwheel));
 
         if (selector != 0)
         {
@@ -313,6 +313,8 @@ public class Player : MonoBehaviour
         if (Flying)
         {
             fall_time = 0;
+            last_grounded_time = Time.time;
+            is_grounded = false;
 
             my_rigidbody.useGravity = false;
             my_collider.enabled = false;

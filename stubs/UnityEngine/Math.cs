@@ -182,6 +182,7 @@ namespace UnityEngine
     public static float Max(float a, float b) => Math.Max(a, b);
     public static int Max(int a, int b) => Math.Max(a, b);
     public static float Floor(float v) => (float)Math.Floor(v);
+    public static float Ceil(float v) => (float)Math.Ceiling(v);
     public static int FloorToInt(float v) => (int)Math.Floor(v);
     public static float Sqrt(float v) => (float)Math.Sqrt(v);
     public static float Sin(float v) => (float)Math.Sin(v);

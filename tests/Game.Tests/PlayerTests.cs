@@ -66,6 +66,15 @@ public class PlayerTests
     var built = Game.OneChange(before);
     Assert.Equal(LibraryBlocks.IdFromString("Grass"), built.Value);
     Assert.Contains("audio: place", game.Printed());
+
+    // One notch up the wheel is a small value: it steps to the next block too.
+    before = Game.Around();
+    game.Command("axis Mouse ScrollWheel 0.1");
+    game.Frames(1);
+    game.Command("axis Mouse ScrollWheel 0");
+    game.Command("press Interact");
+    game.Frames(2);
+    Assert.Equal(LibraryBlocks.IdFromString("Dirt"), Game.OneChange(before).Value);
   }
 
   [Fact]
