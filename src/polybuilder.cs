@@ -137,9 +137,9 @@ public class PolyBuilder : MonoBehaviour
         int old_vert_count = gm.Verticies();
 
         gm.PushVertex(origin + new Vector3(0.0f, h, 0.0f), Vector3.up, Vector3.right, uv_0, atlas_uv, c);
-        gm.PushVertex(origin + new Vector3(h, h, 0.0f), Vector3.up, Vector3.right, uv_1, atlas_uv, c);
-        gm.PushVertex(origin + new Vector3(h, h, h), Vector3.up, Vector3.right, uv_2, atlas_uv, c);
-        gm.PushVertex(origin + new Vector3(0.0f, h, h), Vector3.up, Vector3.right, uv_3, atlas_uv, c);
+        gm.PushVertex(origin + new Vector3(1f, h, 0.0f), Vector3.up, Vector3.right, uv_1, atlas_uv, c);
+        gm.PushVertex(origin + new Vector3(1f, h, 1f), Vector3.up, Vector3.right, uv_2, atlas_uv, c);
+        gm.PushVertex(origin + new Vector3(0.0f, h, 1f), Vector3.up, Vector3.right, uv_3, atlas_uv, c);
 
         gm.PushQuad(old_vert_count + 3, old_vert_count + 2, old_vert_count + 1, old_vert_count + 0);
     }

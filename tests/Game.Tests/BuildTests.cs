@@ -72,6 +72,10 @@ public class BuildTests
     Assert.Equal(16, foliage.Verticies());
     Assert.Equal(24, foliage._triangle.Count);
     Assert.Equal(8, foliage._vert.Count(v => Mathf.Abs(v.y - 0.8f) < 1e-5f));
+
+    GenMesh top = new GenMesh();
+    PolyBuilder.AddFoliageTop(top, Vector3.zero, 0.5f, 30f, Vector2.zero, Color.green);
+    Assert.Equal(new Vector3(1f, 0.5f, 1f), top._vert[2]);
   }
 
   [Fact]

@@ -40,7 +40,7 @@
 				if (Sounds[s].name.Length == 0)
 					continue;
 
-				_sounds.Add(Sounds[s].name, Sounds[s].clip);
+				_sounds[Sounds[s].name] = Sounds[s].clip;
 			}
 		}
 
