@@ -37,7 +37,7 @@ public class BuildTests
     // Without a collider, the collision data is the model's own mesh data.
     ModelInfo plain = new ModelInfo("plain");
     plain.SetGeometry(mesh);
-    GenMesh collision = plain.GetCollisionhData();
+    GenMesh collision = plain.GetCollisionData();
     Assert.NotNull(collision);
     Assert.Same(plain.GetMeshData(), collision);
 
@@ -58,7 +58,7 @@ public class BuildTests
     {
       GenMesh gm = new GenMesh();
       PolyBuilder.AddQuad(gm, Vector3.zero, d, new Vector2Int(0, 0), tile, Color.white);
-      Assert.Equal(4, gm.Verticies());
+      Assert.Equal(4, gm.Vertices());
       Assert.Equal(6, gm._triangle.Count);
       for (int t = 0; t < 6; t += 3)
       {
@@ -69,7 +69,7 @@ public class BuildTests
 
     GenMesh foliage = new GenMesh();
     PolyBuilder.AddFoliage(foliage, Vector3.zero, 0.8f, 30f, Vector2.zero, Color.green);
-    Assert.Equal(16, foliage.Verticies());
+    Assert.Equal(16, foliage.Vertices());
     Assert.Equal(24, foliage._triangle.Count);
     Assert.Equal(8, foliage._vert.Count(v => Mathf.Abs(v.y - 0.8f) < 1e-5f));
 

@@ -142,12 +142,12 @@ code: HOYL
 public struct Block
 {
     [System.Diagnostics.DebuggerBrowsableAttribute( System.Diagnostics.DebuggerBrowsableState.Never)]  //Hide this field!
-	private ushort j; // id
+	private ushort _id;
 	private byte _flags;
 	
 	public ushort id {
-		get { return j;}
-		private set { j=value; }
+		get { return _id;}
+		private set { _id=value; }
 	}
 	public byte flags { get { return _flags; } }
 	public void Set(ushort id_in, byte flags)

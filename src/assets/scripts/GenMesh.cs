@@ -13,7 +13,7 @@ public class GenMesh
   public List<Vector2> _uv2 = new List<Vector2>();
   public List<int> _triangle = new List<int>();
 
-  public int Verticies()
+  public int Vertices()
   {
     return _vert.Count;
   }

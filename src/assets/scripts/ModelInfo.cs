@@ -28,7 +28,7 @@ public class ModelInfo
 	
 	public string Name() { return _name; }
 	public bool HasGeometry() { return _has_geometry; }
-	public void SetTexture(string texure_name) { _texture = texure_name; }
+	public void SetTexture(string texture_name) { _texture = texture_name; }
 
 	public static ModelInfo Load(string filename)
 	{
@@ -94,7 +94,7 @@ public class ModelInfo
 		}
 		return _genmesh;
 	}
-	public GenMesh GetCollisionhData()
+	public GenMesh GetCollisionData()
 	{
 		if(_has_collider) {
 			if(_genmesh_collision==null) {

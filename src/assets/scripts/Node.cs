@@ -41,7 +41,7 @@
 
 		// polygon build object request packet
 
-		struct Equeue
+		struct EntityRequest
 		{
 			public Vector3Int pos;
 			public string     model;
@@ -69,9 +69,7 @@
 
 		public List<Entity> entities { get; private set; }
 
-		List<
-
-		Equeue>	_entity_queue;
+		List<EntityRequest> _entity_queue;
 
 
 		// straight block access  pos is xyz  0-256  0-32  0-32
@@ -455,7 +453,7 @@
 
 			Stepper step  = new Stepper(Project.ChunkSize);
 
-			_entity_queue = new List<Equeue>();
+			_entity_queue = new List<EntityRequest>();
 
 			while (step.Loop())
 			{
@@ -489,7 +487,7 @@
 						continue;
 					}
 
-					Equeue entity = new Equeue();
+					EntityRequest entity = new EntityRequest();
 
 					entity.model = center.model.Name();
 					entity.pos   = new Vector3Int(step.x,step.y,step.z);
@@ -602,7 +600,7 @@
 				this.GetComponent<MeshFilter>().mesh   = null;
 				this.GetComponent<MeshCollider>().sharedMesh = null;
 
-				if (_genmesh.Verticies() > 0)
+				if (_genmesh.Vertices() > 0)
 				{					
 					Mesh mesh = _genmesh.CreateMesh();
 					this.GetComponent<MeshFilter>().mesh   = mesh;

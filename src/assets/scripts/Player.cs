@@ -303,7 +303,7 @@ public class Player : MonoBehaviour
         Vector2 pitch = Vector2Extensions.FromAngle(view_angle.y + 90f);
 
         Vector3 flatv3 = new Vector3(flatv2.x, 0.0f, flatv2.y);
-        Vector3 climp = new Vector3(flatv2.x * pitch.x, pitch.y, flatv2.y * pitch.x);
+        Vector3 view_vec = new Vector3(flatv2.x * pitch.x, pitch.y, flatv2.y * pitch.x);
 
         Vector2 move_vec = new Vector2(Input.GetAxis("Horizontal"), Input.GetAxis("Vertical"));
 
@@ -320,7 +320,7 @@ public class Player : MonoBehaviour
             my_collider.enabled = false;
 
             // Forward is view vector when flying
-            character_move_vec += climp * move_vec.y;
+            character_move_vec += view_vec * move_vec.y;
             character_move_vec += Camera.main.transform.right * move_vec.x;
         }
         else
@@ -400,7 +400,7 @@ public class Player : MonoBehaviour
 
         character_head_position = transform.position + new Vector3(0f, EyeHeight, 0f);
         Camera.main.transform.position = character_head_position;
-        Camera.main.transform.forward = climp;
+        Camera.main.transform.forward = view_vec;
 
         if (flatv3.x >= 0.50f) { character_facing = "East"; }
         else if (flatv3.x <= -0.50f) { character_facing = "West"; }

@@ -47,7 +47,7 @@ public class PolyBuilder : MonoBehaviour
 
     public static void AddQuad(GenMesh gm, Vector3 origin, AxisDirection d, Vector2Int rank, Vector2 atlas_uv)
     {
-        int old_vert_count = gm.Verticies();
+        int old_vert_count = gm.Vertices();
 
         Vector2 uv_0 = Global.GetUv(rank.x, rank.y);
         Vector2 uv_1 = Global.GetUv(rank.x + 1, rank.y);
@@ -134,7 +134,7 @@ public class PolyBuilder : MonoBehaviour
 
         c.a = 1.0f - h;
 
-        int old_vert_count = gm.Verticies();
+        int old_vert_count = gm.Vertices();
 
         gm.PushVertex(origin + new Vector3(0.0f, h, 0.0f), Vector3.up, Vector3.right, uv_0, atlas_uv, c);
         gm.PushVertex(origin + new Vector3(1f, h, 0.0f), Vector3.up, Vector3.right, uv_1, atlas_uv, c);
@@ -177,7 +177,7 @@ public class PolyBuilder : MonoBehaviour
         int old_vert_count;
 
         // NW -> SE
-        old_vert_count = gm.Verticies();
+        old_vert_count = gm.Vertices();
         gm.PushVertex(origin + D, r, s, uv_0, atlas_uv, c);
         gm.PushVertex(origin + B, r, s, uv_1, atlas_uv, c);
         gm.PushVertex(origin + B + tip, r, s, uv_2, atlas_uv, tip_color);
@@ -187,7 +187,7 @@ public class PolyBuilder : MonoBehaviour
         // NE -> SW (copy the last one, pivoting around the center point on the block
         // (sway the wind 180 degree off for each)
         // NW -> SE
-        old_vert_count = gm.Verticies();
+        old_vert_count = gm.Vertices();
         gm.PushVertex(origin + B, t, s, uv_0, atlas_uv, c);
         gm.PushVertex(origin + D, t, s, uv_1, atlas_uv, c);
         gm.PushVertex(origin + D + tip, t, s, uv_2, atlas_uv, tip_color);
@@ -195,7 +195,7 @@ public class PolyBuilder : MonoBehaviour
         gm.PushQuad(old_vert_count + 0, old_vert_count + 1, old_vert_count + 2, old_vert_count + 3);
 
         // NE -> SW (from center to corner)
-        old_vert_count = gm.Verticies();
+        old_vert_count = gm.Vertices();
         gm.PushVertex(origin + A, s, t, uv_0, atlas_uv, c);
         gm.PushVertex(origin + C, s, t, uv_1, atlas_uv, c);
         gm.PushVertex(origin + C + tip, s, t, uv_2, atlas_uv, tip_color);
@@ -203,7 +203,7 @@ public class PolyBuilder : MonoBehaviour
         gm.PushQuad(old_vert_count + 0, old_vert_count + 1, old_vert_count + 2, old_vert_count + 3);
 
         // SW -> NE
-        old_vert_count = gm.Verticies();
+        old_vert_count = gm.Vertices();
         gm.PushVertex(origin + C, u, r, uv_0, atlas_uv, c);
         gm.PushVertex(origin + A, u, r, uv_1, atlas_uv, c);
         gm.PushVertex(origin + A + tip, u, r, uv_2, atlas_uv, tip_color);
@@ -214,7 +214,7 @@ public class PolyBuilder : MonoBehaviour
 
     public static void AddQuad(GenMesh gm, Vector3 origin, AxisDirection d, Vector2Int rank, AtlasEntry ae, Color c)
     {
-        int old_vert_count = gm.Verticies();
+        int old_vert_count = gm.Vertices();
 
         Vector2 uv_0 = Global.GetUv(rank.x, rank.y) * ae.texture_density;
         Vector2 uv_1 = Global.GetUv(rank.x + 1, rank.y) * ae.texture_density;

@@ -561,11 +561,11 @@ public partial class World : MonoBehaviour
     if (biome.geography != BiomeFromGrid(x, y - 1).geography)
       boundary = 0.0f;
 
-    float in_x = ((float)y) / ((float)chunkgrid);
-    float in_z = ((float)x) / ((float)chunkgrid);
+    float in_x = ((float)x) / ((float)chunkgrid);
+    float in_z = ((float)y) / ((float)chunkgrid);
 
     // Initializes the chunk with a pooled object.
-    new_chunk.Init(new Vector2Int(x, y), biome, boundary, in_z, in_x);
+    new_chunk.Init(new Vector2Int(x, y), biome, boundary, in_x, in_z);
     _chunk_collection.Add(GetHashkey(x, y), new_chunk);
   }
 
@@ -591,10 +591,10 @@ public partial class World : MonoBehaviour
   {
     _bbox_rebuild = new Bbox();
 
-    foreach (Transform tee in WorldContainer.gameObject.transform)
+    foreach (Transform child in WorldContainer.gameObject.transform)
     {
-      if (tee.gameObject != null)
-        Destroy(tee.gameObject);
+      if (child.gameObject != null)
+        Destroy(child.gameObject);
     }
   }
 
