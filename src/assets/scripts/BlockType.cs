@@ -5,7 +5,6 @@ using System.Collections.Generic; //important to have for lists
 class BlockType
 
 describes a type of block in the world
-code: HOYL
 */
 public class BlockType
 {
@@ -23,13 +22,10 @@ public class BlockType
 		uv = new Vector2[(int)Face.Faces];
 		atlas_entry = new AtlasEntry[(int)Face.Faces];
 		geometry = Geometry.Solid;
-		bool BOOL_FALSE=false;
-		inventory = BOOL_FALSE;
-		BOOL_FALSE=false;
-		light_source = BOOL_FALSE;
-		BOOL_FALSE=false;
-		container = BOOL_FALSE;
-		supported = BOOL_FALSE;
+		inventory = false;
+		light_source = false;
+		container = false;
+		supported = false;
 	}
 	
 	public BlockType(string name_in, Geometry g, string tex_sides, string tex_top, string tex_bottom)
@@ -137,7 +133,6 @@ public class BlockType
 struct Block
 
 holds data about a block in the world: its block id and flags.
-code: HOYL
 */
 public struct Block
 {

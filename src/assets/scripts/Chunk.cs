@@ -312,7 +312,7 @@ public class Chunk : MonoBehaviour
         writer.Write(blocks[iter.x, iter.y, iter.z].flags);
       }
     }
-    writer.Write((int)-1);
+    writer.Write(-1);
     writer.Close();
     changed = false;
   }

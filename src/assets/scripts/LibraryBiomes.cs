@@ -8,7 +8,6 @@ using System.Collections.Generic;		//important to have for lists
 class Biome
 
 describes a biome type by its name, foliage, trees (by block id) and both color and density of foliage.
-code: HOYL
 */
 public class Biome
 {
@@ -49,7 +48,6 @@ public class Biome
 class LibraryBiomes: MonoBehaviour
 
 holds information about how biomes are composed, loaded from the biome catalog.
-code: HOYL
 */
 public class LibraryBiomes: MonoBehaviour
 {
@@ -157,7 +155,7 @@ public class LibraryBiomes: MonoBehaviour
 	
 	public Geography GeographyFromString(string text)
 	{
-		for(int geo=0; geo<7; ++geo) {
+		for(int geo=0; geo<(int)Geography.Count; ++geo) {
 			Geography g = (Geography)geo;
 			string geo_text = g.ToString();
 			if(text.CompareTo(geo_text)==0) { return g; }

@@ -9,7 +9,6 @@ using System.Collections.Generic;		//important to have for lists
 class LibraryBlocks: MonoBehaviour
 
 holds information about each type of block in the world, as a List sorted with 0 being empty space, and the rest sorted arbitrarily.
-code: HOYL
 */
 public class LibraryBlocks: MonoBehaviour
 {

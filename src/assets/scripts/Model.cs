@@ -71,8 +71,7 @@
 			
 		public void SetTexture(string name)
 		{
-			var lookup_uv = LibraryAtlas.Lookup(name);
-			Vector2 uv    = lookup_uv.Uv();
+			Vector2 uv = LibraryAtlas.Lookup(name).Uv();
 
 			_uv2s = new Vector2[_vertices.Length];
 			for (int v=0; v < _vertices.Length; v++)

@@ -377,12 +377,12 @@
 
 		BlockType GetLocalBlockType(int x, int y, int z)
 		{
-			return LibraryBlocks.Lookup((int)_block[x,y,z].id);
+			return LibraryBlocks.Lookup(_block[x,y,z].id);
 		}
 
 		BlockType GetRemoteBlockType(int world_x, int world_y, int world_z)
 		{
-			return LibraryBlocks.Lookup((int)World.Singleton.GetBlock(world_x, world_y, world_z).id);
+			return LibraryBlocks.Lookup(World.Singleton.GetBlock(world_x, world_y, world_z).id);
 		}
 
 
@@ -460,9 +460,9 @@
 				if (_block[step.x,step.y,step.z].id == 0)
 					continue;
 
-				BlockType center = LibraryBlocks.Lookup((int)_block[step.x,step.y,step.z].id);
+				BlockType center = LibraryBlocks.Lookup(_block[step.x,step.y,step.z].id);
 
-				Vector3 		block_space_pos = new Vector3((float)step.x,(float)step.y,(float)step.z);
+				Vector3 		block_space_pos = new Vector3(step.x,step.y,step.z);
 				Vector3Int 		world_space_pos = origin_coords + new Vector3Int(step.x,step.y,step.z);
 
 				Color foliage_color = _parent.column[step.x,step.z].foliage_color;

@@ -121,7 +121,6 @@ public class Player : MonoBehaviour
         my_rigidbody = GetComponent<Rigidbody>();
 
         character_reset_position = transform.position;
-        character_reset_position = transform.position;
         character_head_position = transform.position + new Vector3(0, EyeHeight, 0);
 
         last_grounded_time = Time.time;

@@ -198,7 +198,7 @@ public partial class World : MonoBehaviour
     Vector3Int pos_above = new Vector3Int(pos_in.x, pos_in.y + 1, pos_in.z);
     Block b2 = GetBlock(pos_above.x, pos_above.y, pos_above.z);
 
-    BlockType t2 = LibraryBlocks.Lookup((int)b2.id);
+    BlockType t2 = LibraryBlocks.Lookup(b2.id);
     if (t2.geometry == BlockType.Geometry.Foliage)
     {
       SetBlock(pos_above, 0);
@@ -223,10 +223,10 @@ public partial class World : MonoBehaviour
     if (chunk.state != Chunk.State.Built)
       return _void_block;
 
-    if ((int)chunk.state < 2)
+    if (chunk.state < Chunk.State.Built)
       return _void_block;
 
-    if ((int)chunk.GetNode(grid_index.y).state < 2)
+    if (chunk.GetNode(grid_index.y).state < Node.State.HaveData)
       return _void_block;
 
     return chunk.GetBlock(grid_index.y, block_index);
@@ -531,8 +531,8 @@ public partial class World : MonoBehaviour
 
   public Biome BiomeFromGrid(int grid_x, int grid_z)
   {
-    int biome_x = ((int)Mathf.Clamp(grid_x / BiomeGrid, 0, _biome_grid.GetLength(0) - 1));
-    int biome_z = ((int)Mathf.Clamp(grid_z / BiomeGrid, 0, _biome_grid.GetLength(1) - 1));
+    int biome_x = Mathf.Clamp(grid_x / BiomeGrid, 0, _biome_grid.GetLength(0) - 1);
+    int biome_z = Mathf.Clamp(grid_z / BiomeGrid, 0, _biome_grid.GetLength(1) - 1);
     return _biome_grid[biome_x, biome_z];
   }
 
@@ -561,8 +561,8 @@ public partial class World : MonoBehaviour
     if (biome.geography != BiomeFromGrid(x, y - 1).geography)
       boundary = 0.0f;
 
-    float in_x = ((float)x) / ((float)chunkgrid);
-    float in_z = ((float)y) / ((float)chunkgrid);
+    float in_x = (float)x / chunkgrid;
+    float in_z = (float)y / chunkgrid;
 
     // Initializes the chunk with a pooled object.
     new_chunk.Init(new Vector2Int(x, y), biome, boundary, in_x, in_z);
